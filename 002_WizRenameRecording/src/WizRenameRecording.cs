@@ -53,7 +53,7 @@ namespace WizRenameRecording {
         }              	       
 
         private void init() {
-            WizUtilities.WizInfo.setLogLevel(WizInfo.LOGLVL.DEBUG);
+            WizUtilities.WizInfo.setLogLevel(WizInfo.LOGLVL.VERBOSE);
             mLogFile = WizInfo.GBPvrInstallDirectory() + @"\logs\WizRenameRecording.log";
             if (File.Exists(mLogFile)) {
                 FileInfo info = new FileInfo(mLogFile);
@@ -483,6 +483,18 @@ namespace WizRenameRecording {
         }
     }
 
+	/// <summary>
+	/// Status codes of the Recording_Schedule table.
+	/// </summary>
+	public class LiveTVRecordingStatus {
+		public const int Pending = 0;
+		public const int Recording = 1;
+		public const int Scheduled = 2;
+		public const int RecordingError = 3;
+		public const int RecordingPlaceholder = 4;
+		public const int RecordingConflict = 5;
+		public const int RecordingDeleted = 6;
+	}
 	public class ShowEntry {
 		private string filename = "";
 		private string title = "";

@@ -61,6 +61,24 @@ namespace WizRenameRecording
 		}
 		#endregion
 
+		#region Main
+
+		/// <summary>
+		/// No arguments opens the window; otherwise batch mode runs and its return code is the
+		/// exit code.
+		/// </summary>
+		[STAThread]
+		static int Main(string[] args)
+		{
+			if (args.Length == 0)
+			{
+				Application.Run(new frmWizRenameRecording());
+				return 0;
+			}
+			return new ConsoleCore().ProcessCommandLineArgs(args);
+		}
+		#endregion
+
 		#region Windows Form Designer generated code
 		/// <summary>
 		/// Required method for Designer support - do not modify

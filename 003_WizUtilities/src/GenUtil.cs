@@ -13,7 +13,7 @@ using System.Net.Sockets;
 
 using Microsoft.Win32;
 
-using WizGenHelper = WizUtilities.WizGenHelper;
+using WizGenHelper;
 
 namespace WizUtilities {
     public static class GenUtil {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Web;
-using WizUtilities.WizGenHelper;
+using WizGenHelper;
 using HtmlAgilityPack;
 
 namespace WizUtilities.WizWebHelper
@@ -20,7 +20,7 @@ namespace WizUtilities.WizWebHelper
     private ToolStripStatusLabel mStatusLabel = null;
     internal bool LoggingActive = false;
     private string mSaveHtml = "";
-    private HtmlAgilityPack.HtmlDocument mDoc = new HtmlDocument();
+    private HtmlAgilityPack.HtmlDocument mDoc = new HtmlAgilityPack.HtmlDocument();
     private bool mDebugMode = false;
     #endregion
 

@@ -4,7 +4,7 @@ using System.Web;
 using System.Collections;
 using System.Windows.Forms;
 using HtmlAgilityPack;
-using WizUtilities.WizGenHelper;
+using WizGenHelper;
 
 namespace WizUtilities.WizWebHelper
 {

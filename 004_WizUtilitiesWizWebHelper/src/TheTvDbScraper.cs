@@ -704,8 +704,8 @@ namespace WizUtilities.WizWebHelper
             catch (System.Exception ex)
             {
                 if(LoggingActive) StatusNotification("XPath (" + query + ") : ERROR-" + ex.Message);
-                WizInfo.LogMessage("TheTvDbScraper", "ProcessXPathQuery", "EXCEPTION: " + ex.Message, WizInfo.LOGLVL.LOW);
-                WizInfo.LogMessage("TheTvDbScraper", "ProcessXPathQuery", "           " + query, WizInfo.LOGLVL.LOW);
+                WizInfo.LogMessage("TheTvDbScraper", "ProcessXPathQuery", "EXCEPTION: " + ex.Message, WizInfo.LOGLVL.VERBOSE);
+                WizInfo.LogMessage("TheTvDbScraper", "ProcessXPathQuery", "           " + query, WizInfo.LOGLVL.VERBOSE);
             }
             // Returns null when the text is not valid XML, so callers treat null as no result.
             return nodeList;

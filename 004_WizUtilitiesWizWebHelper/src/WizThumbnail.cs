@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using GBPVRX2.SkinHelper2;
+using static GBPVRX2.SkinHelper2;
 using System.Collections;
 using System.Net;
 using WizGenHelper;
