@@ -216,7 +216,8 @@ namespace WizRenameRecording {
 		LogWriteLine("***Backout triggered***");
 		try {
 			LogWrite("  1-Set filename back. ");
-			target.MoveTo(source.FullName);
+			// target.MoveTo would point target at the source name, and the steps below need its own.
+			File.Move(target.FullName, source.FullName);
 			LogWriteLine("Successful.");
 		} catch (Exception e) {
 			LogWriteLine(" Failed: " + e.Message);
