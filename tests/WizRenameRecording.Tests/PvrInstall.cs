@@ -26,7 +26,8 @@ namespace WizRenameRecording.Tests
         {
             Directory.CreateDirectory(RecordingDir);
             Directory.CreateDirectory(WorkDir);
-            File.WriteAllText(Path.Combine(WorkDir, "WizRenameRecording.xml"), "<settings><DelayMS>0</DelayMS></settings>");
+            File.WriteAllText(Path.Combine(WorkDir, "WizRenameRecording.xml"), "<settings><DelayMS>0</DelayMS>"
+                + "<CurrentPattern>{show}{[ - ]}{episode}</CurrentPattern><Pattern1>{show}</Pattern1><Pattern2>{show} {year}</Pattern2></settings>");
             Script("create", InstallDir);
             Directory.SetCurrentDirectory(WorkDir);
         }
