@@ -301,7 +301,7 @@ namespace WizUtilities {
                 return false;
             }
             UdpClient Client = new UdpClient();
-            Client.Connect(IPAddress.Broadcast, 40000);
+            Client.Connect(IPAddress.Parse(WizInfo.cfgGetString("WizUtilities", "WakeUpBroadcastAddress", IPAddress.Broadcast.ToString())), 40000);
             byte[] packet = new byte[17 * 6];
             for (int p = 0; p < 6; p++) packet[p] = 0xFF;
             byte[] mac_address = MACStrToByteArray(BroadCastMAC);

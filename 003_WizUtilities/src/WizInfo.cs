@@ -538,7 +538,7 @@ namespace WizUtilities
             //  used to obtain the Wiz skindirectory irrespective of the users current skin.
             //  THis allows us to obtain images and fonts etc for our pages regardless.
             string strRootSkinDirectory = cfgGetString("RootSkinDirectory", @"\skin\");
-            string strActiveSkinDir = cfgGetString("ActiveSkin", "blue");
+            string strActiveSkinDir = "blue";
             return GBPvrRootDir + @strRootSkinDirectory + strActiveSkinDir + @"\";
         }
 
