@@ -13,6 +13,15 @@ namespace WizRenameRecording.Tests
     /// working folder holding WizRenameRecording.xml. The program's statics read it once, so every
     /// test shares it and adds the recordings it needs.
     /// </summary>
+    /// <summary>Every test class starts on the install, before anything reads the registry.</summary>
+    public abstract class OnInstall
+    {
+        protected OnInstall()
+        {
+            PvrInstall.Ensure();
+        }
+    }
+
     public static class PvrInstall
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "wizrr-tests-" + Process.GetCurrentProcess().Id);
@@ -30,6 +39,11 @@ namespace WizRenameRecording.Tests
                 + "<CurrentPattern>{show}{[ - ]}{episode}</CurrentPattern><Pattern1>{show}</Pattern1><Pattern2>{show} {year}</Pattern2></settings>");
             Script("create", InstallDir);
             Directory.SetCurrentDirectory(WorkDir);
+        }
+
+        /// <summary>Runs the static constructor, which lays out the install.</summary>
+        public static void Ensure()
+        {
         }
 
         static string ScriptPath()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace WizRenameRecording.Tests
 {
-    public class GenHelperTests
+    public class GenHelperTests : OnInstall
     {
         static string Temp(string name)
         {

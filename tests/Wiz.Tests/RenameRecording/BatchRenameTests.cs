@@ -6,7 +6,7 @@ using Xunit;
 
 namespace WizRenameRecording.Tests
 {
-    public class BatchRenameTests
+    public class BatchRenameTests : OnInstall
     {
         static string Rec(string name) { return Path.Combine(PvrInstall.RecordingDir, name); }
         static string Art(string name) { return PvrInstall.InstallDir + "media/art/" + name; }

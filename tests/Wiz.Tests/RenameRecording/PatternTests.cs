@@ -3,11 +3,10 @@ using Xunit;
 
 namespace WizRenameRecording.Tests
 {
-    public class PatternTests
+    public class PatternTests : OnInstall
     {
         static Core NewCore()
         {
-            Assert.NotNull(PvrInstall.Root); // lays out the install before Core reads it
             return new Core(false);
         }
 

@@ -8,7 +8,7 @@ using Xunit;
 namespace WizRenameRecording.Tests
 {
     /// <summary>The window, driven through its own controls (needs a display: Xvfb).</summary>
-    public class WindowTests
+    public class WindowTests : OnInstall
     {
         static T Field<T>(object form, string name)
         {
@@ -22,7 +22,6 @@ namespace WizRenameRecording.Tests
 
         static frmWizRenameRecording Open()
         {
-            Assert.NotNull(PvrInstall.Root);
             frmWizRenameRecording form = new frmWizRenameRecording();
             form.Show();
             Application.DoEvents();
