@@ -160,6 +160,7 @@ namespace WizUtilities.WizWebHelper
                 {
                     try
                     {
+                        Directory.CreateDirectory(mSeriesDir);
                         System.IO.File.WriteAllText(fileName, seriesHtml);
                         if (LoggingActive) WizInfo.LogMessage("TheTvDbScraper", "SearchForShow()", "Cached series info: " + fileName);
                     }
@@ -363,11 +364,9 @@ namespace WizUtilities.WizWebHelper
             if (episodeIndex >= 0)
             {
                 DebugLog("SearchSeriesForEpisode()", "Episode found.  Retrieve data.");
-                // The 1-based position counted in the loop is reused as an XPath position under
-                // /Data. This picks the matched node only while every Episode element is a direct
-                // child of Data.
-                episodeNodes = ProcessXPathQuery(showsHtml, "/Data/Episode[" + episodeIndex + "]");
-                bestMatchNode = episodeNodes[0].CloneNode(true);
+                // The 1-based position counted in the loop is a position in episodeNodes, which a
+                // season/episode query narrows, so the matched node is taken from that list.
+                bestMatchNode = episodeNodes[episodeIndex - 1].CloneNode(true);
                 recordName = GetNodeInnerText(bestMatchNode, "EpisodeName");
                 mEpisodeList.Add(recordName);
 
