@@ -69,7 +69,7 @@ namespace WizRenameRecording.Tests
             return file;
         }
 
-        public static (int Code, string Output) Run(string program, string arguments, string workDir)
+        public static (int Code, string Output) Run(string program, string arguments, string workDir, params string[] environment)
         {
             ProcessStartInfo psi = new ProcessStartInfo(program, arguments);
             psi.WorkingDirectory = workDir;
@@ -78,6 +78,8 @@ namespace WizRenameRecording.Tests
             psi.RedirectStandardError = true;
             psi.RedirectStandardInput = true;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            for (int i = 0; i + 1 < environment.Length; i += 2)
+                psi.EnvironmentVariables[environment[i]] = environment[i + 1];
             using (Process p = Process.Start(psi))
             {
                 p.StandardInput.Close();

@@ -184,5 +184,16 @@ namespace WizRenameRecording.Tests
             Assert.Contains("SYNTAX:", File.ReadAllText(log + ".1"));
             Assert.Equal(256001, new FileInfo(log + ".2").Length);
         }
+
+        [Fact]
+        public void SeasonAndEpisodeNumbersComeFromTheTvDb()
+        {
+            string file = PvrInstall.AddRecording("lost", "Lost", "Tabula Rasa");
+            var run = PvrInstall.Run("mono", "\"" + PvrInstall.Exe + "\" \"" + file + "\" \"{show} S{seasonNo}E{episodeNo} {episode}\"", PvrInstall.WorkDir,
+                "http_proxy", WebStandIn.ProxyUrl);
+
+            Assert.Equal(0, run.Code);
+            Assert.True(File.Exists(Rec("Lost S01E03 Tabula Rasa.mpg")));
+        }
     }
 }
