@@ -100,19 +100,12 @@ namespace WizRenameRecording.Tests
         public void InputBoxReturnsTheTypedTextOnOk()
         {
             string value = "start";
-            Timer timer = new Timer();
-            timer.Interval = 100;
-            timer.Tick += delegate
+            using (Dialogs.Answer(f => f.Text == "Title", box =>
             {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Title");
-                if (box == null) return;
-                timer.Stop();
                 box.Controls.OfType<TextBox>().First().Text = "typed";
                 box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
-            };
-            timer.Start();
-            Assert.Equal(DialogResult.OK, WUtils.InputBox("Title", "Prompt", ref value));
-            timer.Dispose();
+            }))
+                Assert.Equal(DialogResult.OK, WUtils.InputBox("Title", "Prompt", ref value));
             Assert.Equal("typed", value);
         }
 

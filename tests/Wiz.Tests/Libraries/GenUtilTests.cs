@@ -86,19 +86,12 @@ namespace WizRenameRecording.Tests
         public void InputBoxKeepsTheValueOnCancel()
         {
             string value = "kept";
-            Timer timer = new Timer();
-            timer.Interval = 100;
-            timer.Tick += delegate
+            using (Dialogs.Answer(f => f.Text == "GenUtil box", box =>
             {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "GenUtil box");
-                if (box == null) return;
-                timer.Stop();
                 box.Controls.OfType<TextBox>().First().Text = "typed";
                 box.Controls.OfType<Button>().First(b => b.Text == "Cancel").PerformClick();
-            };
-            timer.Start();
-            Assert.Equal(DialogResult.Cancel, GenUtil.InputBox("GenUtil box", "Prompt", ref value));
-            timer.Dispose();
+            }))
+                Assert.Equal(DialogResult.Cancel, GenUtil.InputBox("GenUtil box", "Prompt", ref value));
             Assert.Equal("kept", value);
         }
     }

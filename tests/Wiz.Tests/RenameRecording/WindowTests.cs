@@ -117,22 +117,15 @@ namespace WizRenameRecording.Tests
                 ComboBox recordings = Field<ComboBox>(form, "cboRecording");
                 Field<TextBox>(form, "txtPattern").Text = "{show} done";
                 string[] shown = null, results = null;
-                Timer timer = new Timer();
-                timer.Interval = 100;
-                timer.Tick += delegate
+                using (Dialogs.Answer(f => f is frmRenameAll, dialog =>
                 {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is frmRenameAll);
-                    if (dialog == null) return;
-                    timer.Stop();
                     ListView list = Field<ListView>(dialog, "lvwRecordings");
                     shown = list.Items.Cast<ListViewItem>().Select(i => i.Text + " -> " + i.SubItems[1].Text).ToArray();
                     Field<Button>(dialog, "cmdRename").PerformClick();
                     results = list.Items.Cast<ListViewItem>().Where(i => i.Text == one || i.Text == two).Select(i => i.SubItems[2].Text).ToArray();
                     dialog.Close();
-                };
-                timer.Start();
-                Field<Button>(form, "cmdRenameAll").PerformClick();
-                timer.Dispose();
+                }))
+                    Field<Button>(form, "cmdRenameAll").PerformClick();
 
                 Assert.Contains(one + " -> " + PvrInstall.RecordingDir + "\\Rename All One done.mpg", shown);
                 Assert.Contains(two + " -> " + PvrInstall.RecordingDir + "\\Rename All Two done.mpg", shown);
