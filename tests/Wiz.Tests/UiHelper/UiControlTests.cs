@@ -397,6 +397,7 @@ namespace WizRenameRecording.Tests
             Assert.True(list.OnClick(new PointF(40, 38 + 6 * 2 + 1)));
             Assert.Equal(2, list.getCurrentItemIndex());
             list.GetRenderList();
+            Assert.Contains("[@positionText]=3/30 ", Field<string>(list, "mListPosHash"));
             Assert.True(list.OnClick(new PointF(30 + 65 * 0.9f, 70 + 2)));
             Assert.Equal(3, list.getCurrentItemIndex());
             list.GetRenderList();
