@@ -71,6 +71,21 @@ namespace WizRenameRecording.Tests
         }
 
         [Fact]
+        public void ManualLookupTakesTheFileChosenInTheDialog()
+        {
+            string chosen = Jpg(Path.Combine(PvrInstall.Root, "thumbs", "chosen", "cover.jpg"), 20, 30);
+            // A person types the name into the dialog and presses Enter (xdotool, on the X display).
+            using (System.Diagnostics.Process.Start("sh", "-c \"xdotool search --sync --name ^Open$ && sleep 1 && xdotool type --delay 30 cover.jpg && xdotool key Return\""))
+            using (WizThumbnail th = new WizThumbnail())
+            {
+                th.setLocalImageLookupDirectory(Path.GetDirectoryName(chosen));
+                Assert.True(th.getShowImageHandle(Path.Combine(PvrInstall.Root, "thumbs", "v.ts"), "V", Src.MANUAL_LOOKUP));
+                Assert.Equal(chosen, th.ImageSourceLocation);
+                Assert.Equal(Src.MANUAL_LOOKUP, th.ImageSourceCode);
+            }
+        }
+
+        [Fact]
         public void InternetSourcesGroupsAndTheWebImageCache()
         {
             string video = Path.Combine(PvrInstall.Root, "thumbs", "web", "lost.ts");
