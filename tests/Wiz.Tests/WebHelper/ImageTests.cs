@@ -74,8 +74,11 @@ namespace WizRenameRecording.Tests
         public void ManualLookupTakesTheFileChosenInTheDialog()
         {
             string chosen = Jpg(Path.Combine(PvrInstall.Root, "thumbs", "chosen", "cover.jpg"), 20, 30);
-            // A person types the name into the dialog and presses Enter (xdotool, on the X display).
-            using (System.Diagnostics.Process.Start("sh", "-c \"xdotool search --sync --name ^Open$ && sleep 1 && xdotool type --delay 30 cover.jpg && xdotool key Return\""))
+            // A person types the name into the dialog and presses Enter (xdotool, on the X display),
+            // again while the dialog stays open, since it may not take keys as soon as it shows.
+            string person = "xdotool search --sync --name '^Open$'; for i in 1 2 3 4 5 6 7 8 9 10; do sleep 2; "
+                + "xdotool search --name '^Open$' || exit 0; xdotool key --repeat 40 BackSpace type --delay 30 cover.jpg; xdotool key Return; done";
+            using (System.Diagnostics.Process.Start("sh", "-c \"" + person + "\""))
             using (WizThumbnail th = new WizThumbnail())
             {
                 th.setLocalImageLookupDirectory(Path.GetDirectoryName(chosen));
