@@ -150,7 +150,7 @@ namespace WizRenameRecording.Tests
             string exe = Path.Combine(PvrInstall.Root, "PVRX2.exe");
             File.Copy("/bin/sleep", exe, true);
             Assert.False(WizInfo.isGbpvrPvrX2Running());
-            using (Process p = Process.Start(exe, "30"))
+            using (Process p = Process.Start(new ProcessStartInfo(exe, "30") { UseShellExecute = false }))
             {
                 try { Assert.True(WizInfo.isGbpvrPvrX2Running()); }
                 finally { p.Kill(); p.WaitForExit(); }
