@@ -153,7 +153,7 @@ namespace WizRenameRecording.Tests
             using (Process p = Process.Start(new ProcessStartInfo(exe, "30") { UseShellExecute = false }))
             {
                 try { Assert.True(WizInfo.isGbpvrPvrX2Running()); }
-                finally { p.Kill(); p.WaitForExit(); }
+                finally { if (!p.HasExited) p.Kill(); p.WaitForExit(); }
             }
             Assert.False(WizInfo.isGbpvrPvrX2Running());
 

@@ -76,13 +76,20 @@ namespace WizRenameRecording.Tests
             string chosen = Jpg(Path.Combine(PvrInstall.Root, "thumbs", "chosen", "cover.jpg"), 20, 30);
             // A person types the name into the dialog and presses Enter (xdotool, on the X display),
             // again while the dialog stays open, since it may not take keys as soon as it shows.
-            string person = "xdotool search --sync --name '^Open$'; for i in 1 2 3 4 5 6 7 8 9 10; do sleep 2; "
-                + "xdotool search --name '^Open$' || exit 0; xdotool key --repeat 40 BackSpace type --delay 30 cover.jpg; xdotool key Return; done";
-            using (System.Diagnostics.Process.Start("sh", "-c \"" + person + "\""))
+            string done = Path.Combine(PvrInstall.Root, "thumbs", "dialog-done");
+            string person = "xdotool search --sync --onlyvisible --name '^Open$'; for i in 1 2 3 4 5 6 7 8 9 10; do sleep 2; "
+                + "[ -e '" + done + "' ] && exit 0; xdotool key --repeat 40 BackSpace type --delay 30 cover.jpg; xdotool key Return; done";
+            using (System.Diagnostics.Process typist = System.Diagnostics.Process.Start("sh", "-c \"" + person + "\""))
             using (WizThumbnail th = new WizThumbnail())
             {
                 th.setLocalImageLookupDirectory(Path.GetDirectoryName(chosen));
-                Assert.True(th.getShowImageHandle(Path.Combine(PvrInstall.Root, "thumbs", "v.ts"), "V", Src.MANUAL_LOOKUP));
+                try { Assert.True(th.getShowImageHandle(Path.Combine(PvrInstall.Root, "thumbs", "v.ts"), "V", Src.MANUAL_LOOKUP)); }
+                finally
+                {
+                    // No process may end in the middle of a later test's process listing.
+                    File.WriteAllText(done, "");
+                    typist.WaitForExit();
+                }
                 Assert.Equal(chosen, th.ImageSourceLocation);
                 Assert.Equal(Src.MANUAL_LOOKUP, th.ImageSourceCode);
             }
