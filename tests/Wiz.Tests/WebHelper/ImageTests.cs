@@ -77,8 +77,8 @@ namespace WizRenameRecording.Tests
             // A person types the name into the dialog and presses Enter (xdotool, on the X display),
             // again while the dialog stays open, since it may not take keys as soon as it shows.
             string done = Path.Combine(PvrInstall.Root, "thumbs", "dialog-done");
-            string person = "xdotool search --sync --onlyvisible --name '^Open$'; for i in 1 2 3 4 5 6 7 8 9 10; do sleep 2; "
-                + "[ -e '" + done + "' ] && exit 0; xdotool key --repeat 40 BackSpace type --delay 30 cover.jpg; xdotool key Return; done";
+            string person = "for i in $(seq 1 30); do sleep 1; [ -e '" + done + "' ] && exit 0; xdotool search --onlyvisible --name '^Open$' >/dev/null || continue; "
+                + "xdotool key --repeat 40 BackSpace type --delay 30 cover.jpg; xdotool key Return; sleep 1; done";
             using (System.Diagnostics.Process typist = System.Diagnostics.Process.Start("sh", "-c \"" + person + "\""))
             using (WizThumbnail th = new WizThumbnail())
             {
