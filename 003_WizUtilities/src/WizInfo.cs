@@ -666,7 +666,11 @@ namespace WizUtilities
                 // The Process class contructor calls Windows API, and gives the exception:
                 // NT AUTHORITY\SYSTEM (Error: 00000005) .... lots of porcess dropped like
                 // System, Smss.exe, WinInit.exe, LogOnUI.exe, NIS.exe, Media Center.EXE/ehRecvr.exe
-                if  (P.ProcessName != "System" && P.ProcessName != "Idle")  {
+                // A process that ends while the list is walked has no name left to read; it is
+                // passed over like Idle.
+                string pName;
+                try { pName = P.ProcessName; } catch { pName = "Idle"; }
+                if  (pName != "System" && pName != "Idle")  {
                     // Also watch for TV/TvSignal.EXE, VMware-hostd.exe, vmware-vmx.exe, VmtoolsD.exe
                     try {
                         // MainModule also throws for other protected or cross-bitness processes;
