@@ -90,7 +90,6 @@ namespace GBPVR.Public
         private const int ERROR = 3, INFO = 1, ALL = 0;
         private static int mLevel = INFO;
         private static string mPrefix = "gbpvr";
-        private static bool mFlush = false;
 
         public static void SetLogFilePrefix(string prefix)
         {
@@ -107,14 +106,9 @@ namespace GBPVR.Public
             }
         }
 
+        /// <summary>Every line is appended and closed at once, so the log is always flushed.</summary>
         public static void ActivelyFlushLog()
         {
-            mFlush = true;
-        }
-
-        public static bool IsFlushing
-        {
-            get { return mFlush; }
         }
 
         public static string LogFileName

@@ -136,7 +136,7 @@ namespace WizRenameRecording.Tests
             column.Visible = false;
             Assert.Empty(column.GetRenderList());
             Assert.False(column.MoreRenderingRequired());
-            Assert.True(column.OnKeyDown(Key(Keys.Enter)) == false);
+            Assert.False(column.OnKeyDown(Key(Keys.Enter)));
             column.Visible = true;
             Assert.True(column.OnKeyDown(Key(Keys.Enter)));
             Assert.Throws<Exception>(() => new WizUiButton(skin, "NoSuchPlacement", "x"));
