@@ -627,12 +627,12 @@ namespace WizUtilities
 
         public static string getGBPvrPluginSetting(string pluginSection, string key)
         {
-            String xPath = "/settings/PluginSettings/" + pluginSection + "/[@name=\"" + key + "\"]";
+            String xPath = "/settings/PluginSettings/" + pluginSection + "/" + key;
             XmlDocument configXml = GBPvrConfigDocument();
 
             XmlNode textNode;
             textNode = configXml.SelectSingleNode(xPath);
-            return textNode.Value;
+            return textNode.InnerText;
         }
 
         /// <summary>

@@ -68,6 +68,7 @@ namespace WizRenameRecording.Tests
             Assert.Contains("<Name>second</Name>", File.ReadAllText(PvrInstall.InstallDir + "config.xml"));
 
             Assert.Equal("second", WizInfo.cfgGetString("WizTest", "Name", "dflt"));
+            Assert.Equal("second", WizInfo.getGBPvrPluginSetting("WizTest", "Name"));
             Assert.Equal("dflt", WizInfo.cfgGetString("WizTest", "Missing", "dflt"));
             Assert.Equal("dflt", WizInfo.cfgGetString("WizTest", "bad name", "dflt"));
             Assert.Equal(5, WizInfo.cfgGetInt("WizTest", "Count", 1));
