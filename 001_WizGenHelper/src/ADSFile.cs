@@ -73,7 +73,7 @@ namespace WizGenHelper
                 UInt32 dwBytesRead = ReadFile(hFile, strData, ST_SIZE, ref ReadBytes, System.IntPtr.Zero);
 
                 CloseHandle(hFile);
-                return System.Text.Encoding.ASCII.GetString(strData);
+                return System.Text.Encoding.UTF8.GetString(strData);
             }
             else
                 throw new ADSStreamNotFoundException(file, stream);
@@ -102,7 +102,7 @@ namespace WizGenHelper
 
         public static UInt32 Write(string data, string file, string stream)
         {
-            byte[] toWrite = System.Text.Encoding.ASCII.GetBytes(data);
+            byte[] toWrite = System.Text.Encoding.UTF8.GetBytes(data);
             UInt32 bytesWritten = 0;
 
             UInt32 hFile = CreateFile(file + ":" + stream, GENERIC_WRITE,

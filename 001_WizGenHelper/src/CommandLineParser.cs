@@ -33,7 +33,7 @@ namespace WizGenHelper
                         }
                     }
                 }
-                parms.Add(key, value);
+                parms[key] = value;
             }
         }
 

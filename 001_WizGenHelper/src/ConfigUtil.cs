@@ -65,7 +65,10 @@ namespace WizGenHelper
 
         public bool CfgGetBool(string property, bool defaultValue)
         {
-            return Convert.ToBoolean(CfgGetString(property, Convert.ToString(defaultValue)));
+            bool result;
+            if (!bool.TryParse(CfgGetString(property, Convert.ToString(defaultValue)), out result))
+                result = defaultValue;
+            return result;
         }
 
         public bool CfgSetString(string property, object value)

@@ -44,7 +44,7 @@ namespace WizGenHelper
 
                 TimeSpan ts = e - startTime;
                 return string.Format("{0:#00m}:{1:00}s:{2:00}ms",
-                                        ts.Minutes,
+                                        (int)ts.TotalMinutes,
                                         ts.Seconds,
                                         ts.Milliseconds);
             }

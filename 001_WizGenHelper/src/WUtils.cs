@@ -52,6 +52,7 @@ namespace WizGenHelper
             DialogResult dialogResult = form.ShowDialog();
             if (dialogResult == DialogResult.OK)
                 value = textBox.Text;
+            form.Dispose();
             return dialogResult;
         }
 
@@ -178,7 +179,7 @@ namespace WizGenHelper
             if (str != null)
             {
                 begIdx = str.IndexOf(begToken);
-                while (begIdx > 0)
+                while (begIdx >= 0)
                 {
                     endIdx = str.IndexOf(endToken);
                     if (endIdx > begIdx)
@@ -232,7 +233,16 @@ namespace WizGenHelper
                 v_DataBytes = Encoding.Unicode.GetBytes(s_Data);
             }
             else
-                v_DataBytes = Convert.FromBase64String(s_Data);
+            {
+                try
+                {
+                    v_DataBytes = Convert.FromBase64String(s_Data);
+                }
+                catch (FormatException)
+                {
+                    return null;
+                }
+            }
 
             // write out the resulting array and close the crypto stream
             try
@@ -283,7 +293,7 @@ namespace WizGenHelper
                         break;
                 }
 
-                string location = assembly.Location.Replace("file:///", "");
+                string location = assembly.IsDynamic ? "" : assembly.Location.Replace("file:///", "");
                 if (!exclude && location != "")
                 {
                     assemblyName.CodeBase = assembly.CodeBase;
@@ -345,7 +355,7 @@ namespace WizGenHelper
 
         public static bool IsNumeric(string token)
         {
-            return Regex.IsMatch(token, @"^\d*$");
+            return Regex.IsMatch(token, @"^\d+$");
         }
     }
 }

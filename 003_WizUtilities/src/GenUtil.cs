@@ -100,6 +100,7 @@ namespace WizUtilities {
 
 			retVal = form.ShowDialog(); 
 			if (retVal == DialogResult.OK) value =  textBox.Text; 
+			form.Dispose();
  
 			return retVal; 
 		} 
@@ -163,7 +164,7 @@ namespace WizUtilities {
             string outString = inString;
             if (outString!=null) {
                 int begIdx = outString.IndexOf(begToken);
-                while (begIdx > 0) {
+                while (begIdx >= 0) {
                     int endIdx=outString.IndexOf(endToken);
                     if (endIdx>begIdx) {
                         outString = outString.Substring(0,begIdx) + outString.Substring(endIdx+1);
@@ -184,6 +185,9 @@ namespace WizUtilities {
             try {
                 key = rootKey.OpenSubKey(subKeyName);
             } catch {
+                key = null;
+            }
+            if (key == null) {
                 subKeyName = "SOFTWARE\\Wow6432node\\devnz";
                 try {
                     key = Registry.LocalMachine.OpenSubKey(subKeyName); 
@@ -196,6 +200,7 @@ namespace WizUtilities {
                     retVal = (string) key.GetValue(keyName.ToUpper());
                 } 
                 catch { ; }
+                key.Close();
             }
             return retVal;
         }
@@ -310,6 +315,7 @@ namespace WizUtilities {
                 for (int i = 0; i < 6; i++) packet[p * 6 + i] = mac_address[i];
             }
             Client.Send(packet, packet.Length);
+            Client.Close();
             return true;
         }
 
@@ -327,7 +333,7 @@ namespace WizUtilities {
 
     // ##################################################################
     public class PatternReplaceEntry {
-        public override int GetHashCode() { return base.GetHashCode (); }
+        public override int GetHashCode() { return (Pattern + "\n" + ReplaceString).GetHashCode (); }
         public override bool Equals (object obj) { 
             if (obj is PatternReplaceEntry) 
                 if (((PatternReplaceEntry) obj).Pattern == Pattern &&

@@ -304,9 +304,8 @@ namespace WizUtilities
                                 SkipAssmbly = true;
                             break;
                     }
-                    // Dynamic assemblies have an empty Location, so they are left out of the list
-                    // too.
-                    String aLoc = ass.Location.Replace("file:///", "");
+                    // Dynamic assemblies have no Location, so they are left out of the list too.
+                    String aLoc = ass.IsDynamic ? "" : ass.Location.Replace("file:///", "");
                     if (!SkipAssmbly && aLoc != "")
                     {
                         aname.CodeBase = ass.CodeBase;
@@ -391,11 +390,14 @@ namespace WizUtilities
             Microsoft.Win32.RegistryKey GBPVRHome = null;
             try
             {
-                // OpenSubKey returns null for a missing key without throwing, so the Wow6432Node
-                // path is tried only when opening throws, for example when access is denied.
                 GBPVRHome = theKey.OpenSubKey(DevNzSubKey);
             }
             catch
+            {
+                GBPVRHome = null;
+            }
+            // OpenSubKey returns null for a missing key, and throws when access is denied
+            if (GBPVRHome == null)
             {
                 // if that fails then it must be written in the WOW6432Node
                 DevNzSubKey = @"SOFTWARE\Wow6432node\devnz";
@@ -419,6 +421,7 @@ namespace WizUtilities
                 catch
                 {
                 }
+                GBPVRHome.Close();
             }
 
             // if this is still null then fall back to the default install location
@@ -642,13 +645,15 @@ namespace WizUtilities
         public static bool isGbpvrRecordingServiceRunning()
         {
             String ServiceName = "GB-PVR Recording Service";
-            ServiceController sc = new ServiceController(ServiceName);
-            string status = string.Format("The Telnet service status is currently set to {0}", sc.Status.ToString());
-            // The ServiceController constructor does not check the name; Status throws
-            // InvalidOperationException if the service is not installed.
-            if (sc.Status.Equals(ServiceControllerStatus.Running))
-                return true;
-            else return false;
+            using (ServiceController sc = new ServiceController(ServiceName))
+            {
+                string status = string.Format("The Telnet service status is currently set to {0}", sc.Status.ToString());
+                // The ServiceController constructor does not check the name; Status throws
+                // InvalidOperationException if the service is not installed.
+                if (sc.Status.Equals(ServiceControllerStatus.Running))
+                    return true;
+                else return false;
+            }
         }
 
         /// <summary>
@@ -791,10 +796,12 @@ namespace WizUtilities
                 // The whole document is written to config.xml in the data folder, even when it
                 // came from the host. If the write fails, the change still stays in the cached
                 // document in memory.
-                System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(GBPVRDataDir + @"config.xml", null);
-                writer.Formatting = System.Xml.Formatting.Indented;
-                configDoco.Save(writer);
-                writer.Close();
+                using (System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(GBPVRDataDir + @"config.xml", null))
+                {
+                    writer.Formatting = System.Xml.Formatting.Indented;
+                    configDoco.Save(writer);
+                    writer.Close();
+                }
             }
             catch (Exception e)
             {
@@ -825,10 +832,12 @@ namespace WizUtilities
                 pluginNode.ParentNode.RemoveChild(pluginNode);
                 try
                 {
-                    System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(GBPVRDataDir + @"config.xml", null);
-                    writer.Formatting = System.Xml.Formatting.Indented;
-                    configDoco.Save(writer);
-                    writer.Close();
+                    using (System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(GBPVRDataDir + @"config.xml", null))
+                    {
+                        writer.Formatting = System.Xml.Formatting.Indented;
+                        configDoco.Save(writer);
+                        writer.Close();
+                    }
 
                     result = true;
                 }

@@ -61,7 +61,7 @@ namespace WizUtilities
             char[] charactersToAppend;
             int index = -1;
 
-            string keyPressed = e.KeyCode.ToString();
+            string keyPressed = e.KeyCode.ToString().Replace("NumPad", "");
 
             WizInfo.LogMessage("WizSMS", "processSmsKeyStroke()", "KeyCode:" + e.KeyCode + " KeyValue:" + e.KeyValue);
 
@@ -78,7 +78,8 @@ namespace WizUtilities
 
             switch (keyPressed)
             {
-                // Both main-row digits (D0..D9) and keypad names map to the same row of smsArray.
+                // Both main-row digits (D0..D9) and keypad digits (NumPad0..NumPad9, taken without their
+                // prefix) map to the same row of smsArray.
                 case "D0":
                 case "0":
                     {

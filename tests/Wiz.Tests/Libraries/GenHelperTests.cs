@@ -63,6 +63,7 @@ namespace WizRenameRecording.Tests
             Assert.Equal("a b c d e f g h i j", WUtils.RemoveSpecialCharacters("a\\b/c:d*e?f$g\"h<i>j"));
             Assert.Equal("Show more", WUtils.RemoveSpecialCharacters("Show {x}[y]more"));
             Assert.Equal("Title", WUtils.RemoveSpecialCharacters("Title (2009)"));
+            Assert.Equal("Title", WUtils.RemoveSpecialCharacters("[HD] Title"));
             Assert.Equal("&lt;a href=&quot;x&quot;&gt;Tom &amp; Jerry&apos;s&lt;/a&gt;", WUtils.MakeXmlSafeString("<a href=\"x\">Tom & Jerry's</a>"));
             Assert.True(WUtils.IsNumeric("0123"));
             Assert.False(WUtils.IsNumeric("12a"));

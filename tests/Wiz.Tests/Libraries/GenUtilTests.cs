@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using WizUtilities;
 using Xunit;
 
@@ -40,6 +41,7 @@ namespace WizRenameRecording.Tests
         public void TextImagesAndCrypt()
         {
             Assert.Equal("Title", GenUtil.removeSpecialCharacters("Title [HD]"));
+            Assert.Equal("Title", GenUtil.removeSpecialCharacters("(2009) Title"));
             Assert.Equal("a b", GenUtil.removeSpecialCharacters("a:b"));
             Assert.Equal("&lt;&quot;Tom&quot; &amp; &apos;Jerry&apos;&gt;", GenUtil.makeXmlSafeString("<\"Tom\" & 'Jerry'>"));
 
@@ -64,6 +66,30 @@ namespace WizRenameRecording.Tests
 
             Assert.Equal("WizPluginProbe", found.GetName().Name);
             Assert.Equal(Path.GetFullPath(common + "/WizPluginProbe.dll"), Path.GetFullPath(found.Location));
+
+            // a 64-bit system keeps the install's key under Wow6432node only
+            using (RegistryKey software = Registry.LocalMachine.OpenSubKey("SOFTWARE", true))
+            {
+                MoveKey(software, "devnz", "Wow6432node\\devnz");
+                try
+                {
+                    found = GenUtil.ResolveAssemblyEventHandler(null, new ResolveEventArgs("WizPluginProbe, Version=0.0.0.0, Culture=neutral"));
+                    Assert.Equal(Path.GetFullPath(common + "/WizPluginProbe.dll"), Path.GetFullPath(found.Location));
+                }
+                finally
+                {
+                    MoveKey(software, "Wow6432node\\devnz", "devnz");
+                }
+            }
+        }
+
+        static void MoveKey(RegistryKey parent, string from, string to)
+        {
+            using (RegistryKey source = parent.OpenSubKey(from))
+            using (RegistryKey target = parent.CreateSubKey(to))
+                foreach (string name in source.GetValueNames())
+                    target.SetValue(name, source.GetValue(name));
+            parent.DeleteSubKeyTree(from);
         }
 
         [Fact]

@@ -318,9 +318,12 @@ namespace WizRenameRecording.Tests
             box.OnKeyDown(Key(Keys.D2));
             Assert.Equal("hedA", box.Text);
             box.OnKeyDown(Key(Keys.ShiftKey));
+            box.OnKeyDown(Key(Keys.NumPad2));
+            box.OnKeyDown(Key(Keys.NumPad2));
+            Assert.Equal("hedAb", box.Text);
             box.NumericOnly = true;
             box.OnKeyDown(Key(Keys.D2));
-            Assert.Equal("hedA2", box.Text);
+            Assert.Equal("hedAb2", box.Text);
             box.SmsTimeOut = 2000;
         }
 
