@@ -124,7 +124,7 @@ namespace WizRenameRecording
 					// The directory listing is logged to help find the right filename when the
 					// given path does not exist.
 					System.IO.FileInfo fi = new System.IO.FileInfo (sourcefile);
-					string[] dirs = System.IO.Directory.GetFiles (fi.DirectoryName);
+					string[] dirs = System.IO.Directory.Exists (fi.DirectoryName) ? System.IO.Directory.GetFiles (fi.DirectoryName) : new string[0];
 
 					core.LogWriteLine("       Directory listing for " + fi.DirectoryName);
 					foreach (string fileOnly in dirs)
@@ -184,6 +184,7 @@ namespace WizRenameRecording
 					}
 
 					core.LogWriteLine("ERROR: Invalid status on recording - ("+ sed.Status + "): " + desc);
+					returnCode = 6;
 
 				}
 			}

@@ -81,7 +81,7 @@ namespace WizRenameRecording {
 
     /// <summary>
     /// The steps run in order: the main file, companion files with the same base name, thumbnails
-    /// in media\art, then the database row. If the database update fails or any step throws,
+    /// in media\art, then the database row. If the database update fails or a later step throws,
     /// BackoutRename reverts the files. Returns a status string for display.
     /// </summary>
     public string Rename(string source, string target) {
@@ -110,10 +110,10 @@ namespace WizRenameRecording {
             foreach (string file in files) {
                 FileInfo fileInfo = new FileInfo(file);
                 try {
-                    string newfile = file.Replace(fileInfo.Extension, "");
+                    string newfile = fileInfo.Name.Replace(fileInfo.Extension, "");
                     // The file name is rebuilt by replacing the old base name with the new one
-                    // anywhere in the path, then re-adding the extension.
-                    newfile = newfile.Replace(sourceFilename, targetFilename) + fileInfo.Extension;
+                    // in the name, then re-adding the extension; the folder stays.
+                    newfile = Path.Combine(fileInfo.DirectoryName, newfile.Replace(sourceFilename, targetFilename) + fileInfo.Extension);
                     // These project files contain the recording's name inside them. Their contents
                     // are rewritten before the file itself is moved. A failure in one file is
                     // logged and the loop continues.
@@ -155,7 +155,10 @@ namespace WizRenameRecording {
         } catch (Exception e) {
             result = "ERROR: " + e.Message;
             LogWriteLine(result);
-			BackoutRename(sourceInfo, targetInfo);
+			// Only the steps already done are reverted; when the file itself was not moved
+			// nothing has changed, and files that carry the target name belong to another
+			// recording.
+			if (step > 0) BackoutRename(sourceInfo, targetInfo);
             result = "Backout complete.";
         }
         LogWriteLine(result);
@@ -233,8 +236,8 @@ namespace WizRenameRecording {
 			string[] files = Directory.GetFiles(target.DirectoryName, @targetFilename + ".*", SearchOption.TopDirectoryOnly);
 			foreach (string file in files) {
 				FileInfo fileInfo = new FileInfo(file);
-				string newfile = file.Replace(fileInfo.Extension, "");
-				newfile = newfile.Replace(targetFilename, sourceFilename) + fileInfo.Extension;
+				string newfile = fileInfo.Name.Replace(fileInfo.Extension, "");
+				newfile = Path.Combine(fileInfo.DirectoryName, newfile.Replace(targetFilename, sourceFilename) + fileInfo.Extension);
 				File.Move(file, newfile);
 			}
 			LogWriteLine("Successful.");
@@ -403,7 +406,7 @@ namespace WizRenameRecording {
         } else if (inputString.StartsWith("\\")) {
             // The escaped character is output literally. This is how "{", "(" or "\" can appear in
             // the result.
-            token = inputString.Substring(0, 2);
+            token = inputString.Substring(0, Math.Min(2, inputString.Length));
         } else {
             // For text that contains none of the split characters, substrings[0] is the whole
             // remaining string.
@@ -420,7 +423,7 @@ namespace WizRenameRecording {
 
 		// The text is searched in lower case, so "{OR}" also splits the expression.
 		if (midPoint > 0) return inputString.Substring(1, midPoint - 1);
-		else return inputString.Substring(1, inputString.Length - 1);
+		else return inputString.Substring(1, inputString.Length - 2);
 	}
 	private string GetCompoundRight(string inputString) {
 		int midPoint = inputString.ToLower().IndexOf("{or}");
@@ -623,10 +626,11 @@ namespace WizRenameRecording {
         node.InnerText = value.ToString();
 
         try {
-            XmlTextWriter writer = new XmlTextWriter(mSettingsFilename, null);
-            writer.Formatting = Formatting.Indented;
-            Settings.Save(writer);
-            writer.Close();
+            using (XmlTextWriter writer = new XmlTextWriter(mSettingsFilename, null)) {
+                writer.Formatting = Formatting.Indented;
+                Settings.Save(writer);
+                writer.Close();
+            }
         } catch (Exception) {
         }
     }
@@ -644,6 +648,7 @@ namespace WizRenameRecording {
         RegistryKey hklm = Registry.LocalMachine;
         string subkeyStr = "SOFTWARE\\devnz";
         RegistryKey gb = hklm.OpenSubKey(subkeyStr);
+        if (gb == null) return null;
         string keyStr = "GBPVR InstallDir";
         string gbDirName = (string)gb.GetValue(keyStr.ToUpper());
         string partName = (args.Name.Substring(0, args.Name.IndexOf(",")));
@@ -657,6 +662,7 @@ namespace WizRenameRecording {
             filePath = gbDirName + fileName;
         }
 
+        if (!File.Exists(filePath)) return null;
         thisAssembly = Assembly.LoadFrom(filePath);
         return thisAssembly;
     }

@@ -397,6 +397,8 @@ namespace WizRenameRecording
 
 		private void lstTokens_DoubleClick(object sender, System.EventArgs e)
 		{
+			if (lstTokens.SelectedItem == null)
+				return;
 			string insertString = ((Core.RenameToken)lstTokens.SelectedItem).Token;
 			int CP = txtPattern.SelectionStart;
 			int SL = txtPattern.SelectionLength;
@@ -472,7 +474,7 @@ namespace WizRenameRecording
 			if (txtPattern.Text != "")
 				Core.setCfgString("CurrentPattern", txtPattern.Text);
 
-			if (!cboPattern.Items.Contains(txtPattern.Text))
+			if (txtPattern.Text != "" && !cboPattern.Items.Contains(txtPattern.Text))
 			{
 				// A new pattern goes to the top, then every item is rewritten as
 				// Pattern1..PatternN so the stored order matches the list; more than ten entries
@@ -507,6 +509,7 @@ namespace WizRenameRecording
 			// Rename All may change any filename, so the recording list is reloaded from the
 			// database once the dialog closes.
 			RenameForm.ShowDialog();
+			RenameForm.Dispose();
 
 			// Clear recordings
 			cboRecording.Items.Clear();

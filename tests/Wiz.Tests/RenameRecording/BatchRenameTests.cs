@@ -73,6 +73,7 @@ namespace WizRenameRecording.Tests
             Assert.Equal(2, missing.Code);
             Assert.Contains("Directory listing for " + PvrInstall.RecordingDir, missing.Output);
             Assert.Contains("         " + Path.GetFileName(file), missing.Output);
+            Assert.Equal(2, PvrInstall.Batch(Path.Combine(PvrInstall.Root, "no-such-folder", "x.mpg"), "{show}").Code);
 
             string stray = Rec("stray.mpg");
             File.WriteAllText(stray, "");
@@ -88,14 +89,18 @@ namespace WizRenameRecording.Tests
             Assert.Contains("ERROR: Missing or undefined default/CurrentPattern", noDefault.Output);
 
             File.WriteAllText(Rec("Taken.mpg"), "someone else");
+            File.WriteAllText(Rec("Taken.txt"), "someone else's comskip");
             var failed = PvrInstall.Batch(file, "Taken");
             Assert.Equal(5, failed.Code);
             Assert.Contains("Backout complete.", failed.Output);
             Assert.True(File.Exists(file));
             Assert.Equal("someone else", File.ReadAllText(Rec("Taken.mpg")));
+            Assert.True(File.Exists(Rec("Taken.txt")));
 
             string pending = PvrInstall.AddRecording("pending", "Pending Show", "", 0);
             var notCompleted = PvrInstall.Batch(pending, "{show}");
+            Assert.Equal(6, notCompleted.Code);
+            Assert.True(File.Exists(pending));
             Assert.Contains("ERROR: Invalid status on recording - (0): Pending Recording", notCompleted.Output);
         }
 

@@ -94,6 +94,9 @@ namespace WizRenameRecording.Tests
                 patterns.SelectedIndex = 1;
                 Assert.Equal("{show}", pattern.Text);
                 Assert.Equal("{show}", Core.getCfgString("CurrentPattern", ""));
+                pattern.Text = "";
+                Field<Button>(form, "cmdSave").PerformClick();
+                Assert.Contains("<Pattern1>{uid} {show}</Pattern1>", File.ReadAllText(Path.Combine(PvrInstall.WorkDir, "WizRenameRecording.xml")));
 
                 pattern.Text = "   ";
                 Assert.False(renameAll.Enabled);
