@@ -82,6 +82,7 @@ namespace WizUtilities.WizUiHelper
         }
 
         public void Dispose(){
+			if (properties == null) return;
 			foreach (DictionaryEntry de in properties) {
 				if (de.Value is IDisposable) try { ((IDisposable)de.Value).Dispose(); } catch{}
 			}

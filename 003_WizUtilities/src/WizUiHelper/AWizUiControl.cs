@@ -55,8 +55,9 @@ namespace WizUtilities.WizUiHelper
         {
             //hookUpResolveAssemblyEvent() if user is going to use zip files
             System.AppDomain currentDomain = System.AppDomain.CurrentDomain;
-            // The handler is added on every construction and never removed, so each control
-            // created adds another subscription to the domain's AssemblyResolve event.
+            // Removed before it is added, so however many controls are created the domain's
+            // AssemblyResolve event holds the handler once.
+            currentDomain.AssemblyResolve -= new ResolveEventHandler(GenUtil.ResolveAssemblyEventHandler);
             currentDomain.AssemblyResolve += new ResolveEventHandler(GenUtil.ResolveAssemblyEventHandler);
 
             PointF placementPoint;
@@ -376,6 +377,13 @@ namespace WizUtilities.WizUiHelper
                     break;
 
                 default:
+                    // In numeric mode only unshifted digit keys and the editing keys are taken.
+                    if (numericOnly && (e.Shift || e.KeyCode < Keys.D0 || e.KeyCode > Keys.D9) && e.KeyCode != Keys.Back
+                        && e.KeyCode != Keys.Escape && e.KeyCode != Keys.Delete && e.KeyCode != Keys.OemClear)
+                    {
+                        retCode = false;
+                        break;
+                    }
                     retCode = true;
                     switch (e.KeyCode)
                     {
@@ -511,7 +519,10 @@ namespace WizUtilities.WizUiHelper
                                 buffer += "\\";
                             break;
                         case Keys.Oemplus:
-                            buffer += "+";
+                            if (e.Shift)
+                                buffer += "+";
+                            else
+                                buffer += "=";
                             break;
                         case Keys.OemQuestion:
                             if (e.Shift)

@@ -160,8 +160,8 @@ namespace WizUtilities.WizUiHelper
                     // buttonIdx is the same as index from the caption
                     selectedButtonIdx=findIdx - topAttrIdx;
                 }
-                selectItem();                
                 setListViewport(attrIdx);
+                selectItem();                
                 retVal = true;
             }
             return retVal;
@@ -222,7 +222,7 @@ namespace WizUtilities.WizUiHelper
         // Returns -1 if that index lies outside of the currently viewable items
         private int locateButtonIdxFromAttrIdx(int attrIdx) {
             int retVal = -1;
-            if (attrIdx >= topAttrIdx && attrIdx <= topAttrIdx+numViewableRows) retVal = attrIdx - topAttrIdx;
+            if (attrIdx >= topAttrIdx && attrIdx < topAttrIdx+numViewableRows) retVal = attrIdx - topAttrIdx;
             return retVal;
         }
 
@@ -307,6 +307,7 @@ namespace WizUtilities.WizUiHelper
             bool foundIdx = false;            
             bool wrapped=false;
             int testIdx = topAttrIdx+selectedButtonIdx;
+            int startIdx = testIdx;
             int testTopIdx = topAttrIdx;
             while (! foundIdx) {
                 testIdx += direction;        
@@ -329,14 +330,14 @@ namespace WizUtilities.WizUiHelper
                         testIdx = mButtonAttr.Count-1;
                         wrapped=false;
                     }
-                } else wrapped = true;
+                } else if (! foundIdx) wrapped = true;
                 if (((WizButtonAttr) mButtonAttr[testIdx]).enabled) {
                     foundIdx = true;
                     if (testIdx < topAttrIdx) testTopIdx = testIdx;
                     else if (testIdx >= topAttrIdx+numViewableRows) testTopIdx = testIdx - numViewableRows + 1;
                     setListViewport(testTopIdx);
                     selectedButtonIdx = locateButtonIdxFromAttrIdx(testIdx);                                
-                }
+                } else if (testIdx == startIdx) foundIdx = true; // back where it began: every button is disabled
             }
             return wrapped;
         }

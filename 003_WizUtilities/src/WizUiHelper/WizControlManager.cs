@@ -64,7 +64,7 @@ namespace WizUtilities.WizUiHelper
         /// <summary>
         /// Inserts a control at a clamped tab position. A control with the same placement name is
         /// removed and disposed first, and a control inserted at position 0 becomes current without
-        /// being activated.
+        /// being activated, while the control that was current is deactivated.
         /// </summary>
         public void AddControl(AWizUiControl ctl, int tabPosition)
         {
@@ -80,6 +80,8 @@ namespace WizUtilities.WizUiHelper
                     WizInfo.LogMessage("WizControlManager", "AddControl()", "control (" + wuc.PlacementName + ") already exists.  Removing and adding new element.", WizInfo.LOGLVL.WARNING);
                     pluginControlList.Remove(wuc);
                     wuc.Dispose();
+                    if (currentControl == wuc)
+                        currentControl = ctl;
                 }
 
             // Removing a duplicate can shrink the list, so the position is clamped again before
@@ -91,12 +93,16 @@ namespace WizUtilities.WizUiHelper
             // New controls take the manager's current SMS mode so all controls stay in step.
             ctl.SmsEntryMode = mSmsMode;
             if (tabPosition == 0)
+            {
+                if (currentControl != null && currentControl != ctl)
+                    currentControl.Deactivate();
                 currentControl = ctl;
+            }
         }
 
         /// <summary>
         /// Replaces the control with the same placement name in place, keeping its tab position;
-        /// currentControl is not updated and may still refer to the disposed old control.
+        /// when the old control was current, the new one becomes current.
         /// </summary>
         public bool UpdateControl(AWizUiControl ctl)
         {
@@ -111,6 +117,9 @@ namespace WizUtilities.WizUiHelper
                     wuc.Dispose();
                     pluginControlList.RemoveAt(i);
                     pluginControlList.Insert(i, ctl);
+                    ctl.SmsEntryMode = mSmsMode;
+                    if (currentControl == wuc)
+                        currentControl = ctl;
                     retVal = true;
                     break;
                 }
@@ -149,9 +158,8 @@ namespace WizUtilities.WizUiHelper
         }
 
         /// <summary>
-        /// Moves focus to the next or previous focusable control, wrapping at either end. The loop
-        /// only stops when some control accepts focus, so with no focusable controls it never ends,
-        /// and an empty list throws on indexing. The result is always false.
+        /// Moves focus to the next or previous focusable control, wrapping at either end. Each
+        /// control is tried once; the result is false when none accepts focus.
         /// </summary>
         public bool setFocus(FocusDirection focusDirection)
         {
@@ -164,9 +172,12 @@ namespace WizUtilities.WizUiHelper
 
             int tabPos = getCurrentTabPos();
             AWizUiControl ctl;
+            int tries = 0;
 
             do
             {
+                if (tries++ == pluginControlList.Count)
+                    return retVal;
                 tabPos = tabPos + increment;  //advance focus
                 if (tabPos < 0)               //zero out at front end
                 {
@@ -184,6 +195,7 @@ namespace WizUtilities.WizUiHelper
                 }
                 ctl = (AWizUiControl)(pluginControlList[tabPos]);
             } while (setFocus(ctl) == false);
+            retVal = true;
             return retVal;
         }
 
@@ -247,10 +259,11 @@ namespace WizUtilities.WizUiHelper
         {
             string dump = ToString();
             
-            foreach (AWizUiControl itr in ControlList)
-            {
-                dump += itr.ToString();
-            }
+            if (detailDump)
+                foreach (AWizUiControl itr in ControlList)
+                {
+                    dump += itr.ToString();
+                }
             return dump;
         }
 
@@ -262,8 +275,7 @@ namespace WizUtilities.WizUiHelper
             dump += "WizControlManager Dump\n";
             dump = dump + "-".PadRight(80, '-') + "\n";
             dump = dump + "# of controls   : " + ControlList.Count + "\n";
-            // CurrentControlName throws when no control has been current yet.
-            dump = dump + "Current Control : " + CurrentControlName + "\n";
+            dump = dump + "Current Control : " + (currentControl == null ? "" : CurrentControlName) + "\n";
             dump += "Control List-\n";
 
             foreach (AWizUiControl itr in ControlList)

@@ -510,13 +510,13 @@ namespace WizUtilities.WizUiHelper
 			}
 			else
 			{
-				// The index is shifted into itemList coordinates here, and the visibility check
-				// then uses that shifted value.
+				// The index is shifted into itemList coordinates here; the visibility check
+				// uses the list index.
 				index -= this.containerList.Count;
 				if (index < itemList.Count)
 				{
 					this.itemList[index] = item;
-					if (this.isListItemVisible(index))
+					if (this.isListItemVisible(index + this.containerList.Count))
 					{
 						mRenderingRequired = true;
 					}
@@ -1017,7 +1017,8 @@ namespace WizUtilities.WizUiHelper
 							{
 								// The old content is cleared to transparent first so that nothing
 								// from the previous item shows through the redraw.
-								System.Drawing.Graphics.FromImage(ui.image).Clear(System.Drawing.Color.Transparent);
+								using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(ui.image))
+									g.Clear(System.Drawing.Color.Transparent);
 								if (ControlDebugLogging) WizInfo.LogMessage("WizUiList","GetRenderList()","LIST:  Redrawing image...");
 								skinHelper.getNamedImage(ui.image, imgName, props);
 							}
@@ -1210,7 +1211,7 @@ namespace WizUtilities.WizUiHelper
 					}
 					// Multi-select toggles the item before activation, so the callback sees the
 					// new state.
-					if (this.AllowMultipleSelections)
+					if (this.AllowMultipleSelections && obj is WizListItem)
 						((WizListItem)obj).Selected = !((WizListItem)obj).Selected;
 					callback.ActivateItem(obj);
 

@@ -275,12 +275,17 @@ namespace WizUtilities.WizUiHelper
         #region "IWizUiControl overrides"
         public override void Activate()
         {
+            // the selected image may wrap the text in another area than the normal one
+            if (!isActive && selectedImageName != normalImageName)
+                mLineBreaks = null;
             forceRefresh();
             isActive = true;
         }
 
         public override void Deactivate()
         {
+            if (isActive && selectedImageName != normalImageName)
+                mLineBreaks = null;
             isActive = false;
         }
 
@@ -371,8 +376,10 @@ namespace WizUtilities.WizUiHelper
 
             string[] wordBreaksSplit = null;
             // With Unix line breaks only, a space is inserted before each "\n" so the split below
-            // keeps the newline at the start of the following word, which forces a break.
-            if (fieldToDraw.IndexOf("\r\n") < 0 && fieldToDraw.IndexOf("\n") > -1)
+            // keeps the newline at the start of the following word, which forces a break. The
+            // text itself lacks those spaces, so break offsets leave them out.
+            bool unixLineBreaks = fieldToDraw.IndexOf("\r\n") < 0 && fieldToDraw.IndexOf("\n") > -1;
+            if (unixLineBreaks)
                 fieldToDraw = fieldToDraw.Replace("\n", " \n");
 
             wordBreaksSplit = fieldToDraw.Split(' ', '\r');
@@ -398,7 +405,7 @@ namespace WizUtilities.WizUiHelper
                 {
                     WizUiList.WizListItem wli = new WizUiList.WizListItem();
                     wli.AddProperty("@word", lastWord);
-                    wli.AddProperty("@index", phraseLast.Length);
+                    wli.AddProperty("@index", phraseLast.Length - (unixLineBreaks ? phraseLast.Split('\n').Length - 1 : 0));
                     mLineBreaks.Add(wli);
                     phraseBefore = wordBreak + " ";
                 }
@@ -455,6 +462,7 @@ namespace WizUtilities.WizUiHelper
                         break;
                     }
                 }
+                bmGraphics.Dispose();
             }
             bm.Dispose();
             return result;

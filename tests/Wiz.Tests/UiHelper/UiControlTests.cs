@@ -112,6 +112,11 @@ namespace WizRenameRecording.Tests
             Assert.Contains("  List                : WizUtilities.WizUiHelper.WizUiList", dump);
             Assert.Contains("PlacementName - Notes  (WizUiTextBox)", dump);
             manager.Dispose();
+
+            WizControlManager labels = new WizControlManager();
+            Assert.False(labels.setFocus(FocusDirection.NEXT_CONTROL));
+            labels.AddControl(new WizUiLabel(skin, "Title", "Title", "LabelNormal"));
+            Assert.True(System.Threading.Tasks.Task.Run(() => labels.setFocus(FocusDirection.PREV_CONTROL)).Wait(5000), "no control can take focus");
         }
 
         [Fact]
@@ -150,6 +155,7 @@ namespace WizRenameRecording.Tests
             Recorder cb = new Recorder();
             WizUiButtonList list = new WizUiButtonList(skin, "Buttons", new[] { "A", "B", "C", "D", "E" }, cb);
             Assert.Equal("A", list.Text);
+            Assert.True(list.setButtonEnabled("D", true));
             Assert.True(list.OnKeyDown(Key(Keys.Down)));
             Assert.Equal("B", list.Text);
             list.setButtonEnabled("C", false);
@@ -189,6 +195,8 @@ namespace WizRenameRecording.Tests
             Assert.Equal(3, list.GetRenderList().Count);
             list.setButtonVisible("A", false);
             Assert.Equal(2, list.GetRenderList().Count);
+            list.Enabled = false;
+            Assert.True(System.Threading.Tasks.Task.Run(() => list.OnKeyDown(Key(Keys.Up))).Wait(5000), "every button is disabled");
         }
 
         [Fact]
@@ -253,6 +261,21 @@ namespace WizRenameRecording.Tests
             Assert.Equal(1, top());
             box.OnClick(new PointF(40, 14 + 1));
             Assert.Equal(0, top());
+
+            WizUiTextBox unix = new WizUiTextBox(skin, "Notes", string.Join("\n", Enumerable.Range(1, 12).Select(i => "line" + i)), "TextNormal", "TextSelected");
+            unix.Activate();
+            unix.GetRenderList();
+            unix.OnKeyDown(Key(Keys.Down));
+            unix.OnKeyDown(Key(Keys.Down));
+            unix.GetRenderList();
+            Assert.Equal("line3\nline4\nline5\nline6\nline7_", GetText(unix));
+
+            WizUiTextBox narrow = new WizUiTextBox(skin, "Notes", text, "TextNormal", "TextSelectedNarrow");
+            narrow.GetRenderList();
+            int normalLines = Field<int>(narrow, "mNumberOfLines");
+            narrow.Activate();
+            narrow.GetRenderList();
+            Assert.True(Field<int>(narrow, "mNumberOfLines") > normalLines);
 
             WizUiTextBox entry = new WizUiTextBox(skin, "Notes", "", "TextNormal", "TextSelected");
             foreach (Keys k in new[] { Keys.H, Keys.I | Keys.Shift, Keys.D1 | Keys.Shift, Keys.Space, Keys.D7 })
@@ -384,6 +407,9 @@ namespace WizRenameRecording.Tests
             list.setCurrentIndex(6);
             list.OnKeyDown(Key(Keys.Return));
             Assert.False(list.getItem(6).Selected);
+            list.setCurrentIndex(0);
+            Assert.True(list.OnKeyDown(Key(Keys.Return)));
+            Assert.Equal("activate:[Folder]", cb.Calls.Last());
         }
 
         [Fact]
