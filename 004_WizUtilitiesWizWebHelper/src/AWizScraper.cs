@@ -89,8 +89,14 @@ namespace WizUtilities.WizWebHelper
 
       string result=null;
       StreamReader reader =OpenHttpReader(targetURL);
-      if (reader != null) result = reader.ReadToEnd();
-      CloseHttpReader(reader);
+      try
+      {
+        if (reader != null) result = reader.ReadToEnd();
+      }
+      finally
+      {
+        CloseHttpReader(reader);
+      }
       reader = null;
 
       // The count is string length in characters, which can differ from the downloaded byte count.
@@ -208,9 +214,8 @@ namespace WizUtilities.WizWebHelper
       HtmlNodeCollection nodes = null;
       try
       {
-        // The cache check compares only lengths, so a different page of the same length reuses the
-        // previous document unless forceReload is set.
-        if (html.Length != mSaveHtml.Length)
+        // The document is parsed again whenever the page text differs from the cached one.
+        if (html != mSaveHtml)
         {
           mDoc.LoadHtml(html);
           mSaveHtml = html;

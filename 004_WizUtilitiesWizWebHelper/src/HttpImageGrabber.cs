@@ -57,8 +57,9 @@ namespace WizUtilities.WizWebHelper
         {
             // wire up Event Handler to address libraries
             AppDomain currentDomain = AppDomain.CurrentDomain;
-            // Every new instance adds another handler to the AppDomain, and none of them are
-            // removed.
+            // Removed before it is added, so the AppDomain holds the handler once however many
+            // instances are made.
+            currentDomain.AssemblyResolve -= new ResolveEventHandler(GenUtil.ResolveAssemblyEventHandler);
             currentDomain.AssemblyResolve += new ResolveEventHandler(GenUtil.ResolveAssemblyEventHandler);
 
             init(logToFile);
@@ -302,6 +303,9 @@ namespace WizUtilities.WizWebHelper
                         startPos = html.IndexOf("<tr valign=top>", startPos + 10);
                     }
                 }
+                // The movie's own page could not be fetched.
+                if (html == null)
+                    return null;
                 if (html.Contains("No Poster Available"))
                     result = "";
                 else
@@ -309,9 +313,9 @@ namespace WizUtilities.WizWebHelper
                     int pos = html.IndexOf("sneak peak feature");
                     if (pos > 0)
                     {
-                        string paragraph = parseStringForValue(html, "<center>", "</center>", pos);
+                        string paragraph = parseStringForValue(html, "<center>", "</center>", pos) ?? "";
 
-                        result = parseStringForValue(paragraph, "<img src=", "width=").Trim();
+                        result = (parseStringForValue(paragraph, "<img src=", "width=") ?? "").Trim();
                     }
                     if (result != null && result != "")
                     {
@@ -356,7 +360,7 @@ namespace WizUtilities.WizWebHelper
             int startPos = html.IndexOf("<td class=\"titleCell\">") - 1;
             while (startPos > 0)
             {
-                string foundTitle = parseStringForValue(html, "<td class=\"titleCell\">", "</td>", startPos);
+                string foundTitle = parseStringForValue(html, "<td class=\"titleCell\">", "</td>", startPos) ?? "";
                 string simpleTitle = removeEpgExtras(title).Trim().ToLower();
                 if (foundTitle.ToLower().Contains(">" + title.ToLower() + "<") ||
                     foundTitle.ToLower().Contains(">" + simpleTitle + "<"))
@@ -374,6 +378,9 @@ namespace WizUtilities.WizWebHelper
                     startPos = html.IndexOf("<td class=\"titleCell\">", startPos + 10);
                 }
             }
+            // The show's own page could not be fetched.
+            if (html == null)
+                return null;
 
 
             // News artwork is preferred. Review artwork is the fallback.

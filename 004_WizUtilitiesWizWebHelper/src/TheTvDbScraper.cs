@@ -468,7 +468,7 @@ namespace WizUtilities.WizWebHelper
             if (outString != null)
             {
                 int ndxBeg = outString.IndexOf(begToken);
-                while (ndxBeg > 0)
+                while (ndxBeg >= 0)
                 {
                     int ndxEnd = outString.IndexOf(endToken);
                     if (ndxEnd > ndxBeg)
@@ -601,9 +601,10 @@ namespace WizUtilities.WizWebHelper
 
         private void ExtractZipFiles(string zipFileName, string destinationPath)
         {
+            ZipFile zipfil = null;
             try
             {
-                ZipFile zipfil = new ZipFile(zipFileName);
+                zipfil = new ZipFile(zipFileName);
                 System.Collections.Generic.List<ZipEntry> allEntries = GetZippedFiles(zipfil);
                 foreach (ZipEntry element in allEntries)
                 {
@@ -651,6 +652,10 @@ namespace WizUtilities.WizWebHelper
             catch (Exception ex)
             {
                 WizInfo.LogErrorMessage("WizWebHelper", "ExtractZipFiles()", ex.Message);
+            }
+            finally
+            {
+                if (zipfil != null) zipfil.close();
             }
         }
 

@@ -297,11 +297,12 @@ namespace WizUtilities.WizWebHelper
                         }
                         else if (isRemoteImage())
                         {
-                            WebClient wClient = new WebClient();
-                            WLog.LogMessage("WizWebHelper", "ThumbnailImage", "Retrieve from web (and cache): " + currentThumbnail.ThumbURL);
-                            thumbnailImage = GenUtil.ImageFromByteArray(wClient.DownloadData(currentThumbnail.ThumbURL));
-                            currentThumbnail.ThumbImage = thumbnailImage;
-                            wClient.Dispose();
+                            using (WebClient wClient = new WebClient())
+                            {
+                                WLog.LogMessage("WizWebHelper", "ThumbnailImage", "Retrieve from web (and cache): " + currentThumbnail.ThumbURL);
+                                thumbnailImage = GenUtil.ImageFromByteArray(wClient.DownloadData(currentThumbnail.ThumbURL));
+                                currentThumbnail.ThumbImage = thumbnailImage;
+                            }
                         }
                     }
                 }
@@ -321,6 +322,9 @@ namespace WizUtilities.WizWebHelper
                 CurrentThumbnail.ThumbImage = value;
             }
         }
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Image.FromFile keeps the file locked until that image is disposed. The pixels are copied
         /// into a bitmap and then into an image built from a GDI bitmap handle, so the file is
@@ -329,15 +333,20 @@ namespace WizUtilities.WizWebHelper
         private Image GetImageFromFile(string filename)
         {
             Image imgTmp = null;
+            Image img1 = null;
             try
             {
-                Image img1 = Image.FromFile(filename);
+                img1 = Image.FromFile(filename);
                 Bitmap xbmp = new Bitmap(img1);
                 Graphics graphics = Graphics.FromImage(img1);
                 graphics.DrawImage(xbmp, 0, 0);
                 graphics.Dispose();
 
-                imgTmp = Image.FromHbitmap(xbmp.GetHbitmap());
+                IntPtr hBitmap = xbmp.GetHbitmap();
+                imgTmp = Image.FromHbitmap(hBitmap);
+                // The GDI bitmap belongs to the caller of GetHbitmap; Windows GDI frees it here
+                // (Mono's libgdiplus has no DeleteObject).
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT) DeleteObject(hBitmap);
                 xbmp.Dispose();
                 img1.Dispose();
                 img1 = null;
@@ -345,6 +354,7 @@ namespace WizUtilities.WizWebHelper
             catch (Exception err)
             {
                 WizInfo.LogErrorMessage("WizThumbnail", "GetImageFromFile()", err.Message + " : " + filename);
+                if (img1 != null) img1.Dispose();
             }
             return imgTmp;
         }
@@ -612,6 +622,9 @@ namespace WizUtilities.WizWebHelper
                     break;
                 case ImageSource.MANUAL_LOOKUP:
                 case ImageSource.MANUAL_LOOKUP_NO_PROMPT:
+                    // With no video there is no file name to look for.
+                    if (string.IsNullOrEmpty(videoLoc))
+                        break;
                     f = new FileInfo(videoLoc);
                     thisDir = f.FullName.Replace(f.Extension, ".jpg");
 

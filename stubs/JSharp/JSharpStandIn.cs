@@ -109,6 +109,11 @@ namespace java.util.zip
             return new java.io.InputStream(entry.Entry.Open());
         }
 
+        public void close()
+        {
+            mArchive.Dispose();
+        }
+
         private class ListEnumeration : Enumeration
         {
             private readonly List<object> mItems;

@@ -339,7 +339,7 @@ namespace WebSites
                 return Response.Text(html.Append("</table></body></html>").ToString());
             }
             XmlNode show = Titles.FirstOrDefault(t => Attr(t, "tvguide") == path);
-            if (show == null) return Response.NotFound;
+            if (show == null || Attr(show, "page") == "gone") return Response.NotFound;
             string picture = Attr(show, "nophoto") == "true" ? "http://www.tvguide.com/images/no-photo.jpg" : "http://www.tvguide.com/images" + path + ".jpg";
             string div = Attr(show, "kind") == "series" ? "obj-news-pic" : "obj-review-pic";
             return Response.Text("<html><body><h1>" + H(Attr(show, "name")) + "</h1><div class=\"" + div + "\"><img src=\"" + picture + "\" alt=\"\" /></div></body></html>");
@@ -360,7 +360,9 @@ namespace WebSites
             }
             string[] p = path.Trim('/').Split('/');
             XmlNode movie = p.Length == 3 && p[0] == "movie" ? Titles.FirstOrDefault(t => Attr(t, "yahoo") == p[1]) : null;
-            if (movie == null) return Response.NotFound;
+            if (movie == null || Attr(movie, "page") == "gone") return Response.NotFound;
+            if (Attr(movie, "page") == "bare")
+                return Response.Text("<html><body><h1>" + H(Attr(movie, "name")) + "</h1><!-- sneak peak feature --><p>Trailer</p></body></html>");
             if (Attr(movie, "nophoto") == "true")
                 return Response.Text("<html><body><h1>" + H(Attr(movie, "name")) + "</h1><p>No Poster Available</p></body></html>");
             return Response.Text("<html><body><h1>" + H(Attr(movie, "name")) + "</h1><!-- sneak peak feature --><center><img src=http://movies.yahoo.com/images/"

@@ -27,6 +27,9 @@ namespace WizRenameRecording.Tests
             Assert.Equal("http://movies.yahoo.com/images/1800020.jpg", hig.processTitleRequest(Src.YAHOO, "Aliens"));
             Assert.Equal("", hig.processTitleRequest(Src.YAHOO, "Alien 3"));
             Assert.Equal("", hig.processTitleRequest(Src.YAHOO, "Nothing Like It"));
+            Assert.Null(hig.processTitleRequest(Src.YAHOO, "Vanished Print"));
+            Assert.Null(hig.processTitleRequest(Src.TVGUIDE, "Vanished Print"));
+            Assert.Equal("", hig.processTitleRequest(Src.YAHOO, "Bare Print"));
         }
 
         static string Jpg(string path, int w, int h)
@@ -113,6 +116,7 @@ namespace WizRenameRecording.Tests
 
                 Assert.True(th.getShowImageHandle(video, "The Big Lebowski", Src.ALL_SOURCES));
                 Assert.Equal(Src.IMDB, th.ImageSourceCode);
+                Assert.True(th.getShowImageHandle("", "The Big Lebowski", Src.ALL_SOURCES));
                 Assert.True(th.getShowImageHandle(video, "Aliens", "Yahoo"));
                 Assert.True(th.getShowImageHandle(video, "Lost", Src.TVGUIDE));
                 Assert.True(th.getShowImageHandle(video, "Lost", Src.EPGUIDE));

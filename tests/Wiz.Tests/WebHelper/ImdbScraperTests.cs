@@ -82,6 +82,16 @@ namespace WizRenameRecording.Tests
             Assert.Equal("/title/tt0078748/", ImdbScraper.parseUrlFromTitleUrlEntry("Alien (1979)|/title/tt0078748/"));
             Assert.Equal("", ImdbScraper.parseTitleFromTitleUrlEntry("|/title/x/"));
             Assert.Equal("", ImdbScraper.parseUrlFromTitleUrlEntry("no separator"));
+
+            PageQuery pages = new PageQuery();
+            Assert.Equal(1, pages.Count("<p><b>one</b></p>", "//b"));
+            Assert.Equal(0, pages.Count("<p><i>one</i></p>", "//b"));
+        }
+
+        class PageQuery : AWizScraper
+        {
+            public override void Reset() { }
+            public int Count(string html, string query) { return (ProcessXPathQuery(html, query) ?? new HtmlAgilityPack.HtmlNodeCollection(null)).Count; }
         }
     }
 }
