@@ -32,6 +32,10 @@ namespace WizUtilities.WizWebHelper
     public AWizScraper()
     {
       AppDomain currentDomain = AppDomain.CurrentDomain;
+      // Removed before it is added, so the domain holds the handler once however many scrapers
+      // are made.
+      currentDomain.AssemblyResolve -=
+          new ResolveEventHandler(GenUtil.ResolveAssemblyEventHandler);
       currentDomain.AssemblyResolve +=
           new ResolveEventHandler(GenUtil.ResolveAssemblyEventHandler);
       string debugMode = WizInfo.cfgGetString("WizUtilities", "ScraperDebugLogging", "");
