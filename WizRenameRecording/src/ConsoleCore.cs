@@ -152,7 +152,7 @@ namespace WizRenameRecording
 					core.LogWriteLine("ERROR: Source file not found in Recording table.");
 					returnCode = 3;
 				}
-				else if (sed.Status != Core.LiveTVRecordingStatus.Scheduled)
+				else if (sed.Status != Core.LiveTVRecordingStatus.Completed)
 				{
 					string desc = ""; 
 					switch (sed.Status)

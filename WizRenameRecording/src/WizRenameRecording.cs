@@ -493,7 +493,7 @@ namespace WizRenameRecording {
 	public class LiveTVRecordingStatus {
 		public const int Pending = 0;
 		public const int Recording = 1;
-		public const int Scheduled = 2;
+		public const int Completed = 2;
 		public const int RecordingError = 3;
 		public const int RecordingPlaceholder = 4;
 		public const int RecordingConflict = 5;
@@ -641,10 +641,6 @@ namespace WizRenameRecording {
     /// before the first comma gives the DLL name.
     /// </summary>
     public static Assembly ResolveAssemblyEventHandler(object sender, ResolveEventArgs args) {
-        Assembly thisAssembly = null;
-
-        Assembly executingAssembly = Assembly.GetExecutingAssembly();
-        AssemblyName[] referencedAssemblies = executingAssembly.GetReferencedAssemblies();
         RegistryKey hklm = Registry.LocalMachine;
         string subkeyStr = "SOFTWARE\\devnz";
         RegistryKey gb = hklm.OpenSubKey(subkeyStr);
@@ -663,8 +659,7 @@ namespace WizRenameRecording {
         }
 
         if (!File.Exists(filePath)) return null;
-        thisAssembly = Assembly.LoadFrom(filePath);
-        return thisAssembly;
+        return Assembly.LoadFrom(filePath);
     }
 
 	/// <summary>

@@ -448,7 +448,7 @@ namespace WizRenameRecording
 
 				// The item is reassigned to its own slot so the combo box redraws it with the new
 				// Filename.
-				cboRecording.Items[cboRecording.SelectedIndex] = (Core.ShowEntry)temp;
+				cboRecording.Items[cboRecording.SelectedIndex] = temp;
 				
 			}
 
