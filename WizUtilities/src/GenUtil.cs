@@ -26,7 +26,6 @@ namespace WizUtilities {
             get {
                 if (mTitleFilterPatterns == null) { 
                     ArrayList filterPatternList = new ArrayList();
-                    PatternReplaceEntry pde = new PatternReplaceEntry();
                     string cfgTitleFilterPattern = "";
                     string cfgTitleFilterReplace = "";
 
@@ -213,10 +212,6 @@ namespace WizUtilities {
 
         public static Assembly ResolveAssemblyEventHandler(object sender, ResolveEventArgs args) 
         {
-            Assembly dogAss;
-            Assembly executing = Assembly.GetExecutingAssembly();
-            AssemblyName[] referencedAssemblies = executing.GetReferencedAssemblies();
-
             string gbpvrPath = normalizePath(getGbpvrDirRegKey("GBPVR InstallDir"));
             string gbpvrDataPath = normalizePath(getGbpvrDirRegKey("GBPVR DataDir")) ?? @"";
             
@@ -236,8 +231,7 @@ namespace WizUtilities {
             } else WizInfo.LogMessage("WizUtilities.GenUtil","ResolveAssemblyEventHandler","Found - " + assFileNamePath);
 
 
-            dogAss = System.Reflection.Assembly.LoadFrom(assFileNamePath);
-            return dogAss;
+            return Assembly.LoadFrom(assFileNamePath);
         }
         public static string Crypt(string s_Data, string s_Password, bool b_Encrypt)
         {
@@ -321,13 +315,7 @@ namespace WizUtilities {
 
         private static byte[] MACStrToByteArray(string hexString) {
             int bytesCreated;
-            byte[] bytes = HexEncoding.GetBytes(hexString,out bytesCreated);
-
-            string printString="";
-            for (int i = 0; i < bytes.Length; i++) {
-                printString = printString + bytes[i].ToString("D3") + " ";
-            }
-            return bytes;
+            return HexEncoding.GetBytes(hexString,out bytesCreated);
         }     
     }
 

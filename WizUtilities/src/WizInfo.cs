@@ -647,7 +647,6 @@ namespace WizUtilities
             String ServiceName = "GB-PVR Recording Service";
             using (ServiceController sc = new ServiceController(ServiceName))
             {
-                string status = string.Format("The Telnet service status is currently set to {0}", sc.Status.ToString());
                 // The ServiceController constructor does not check the name; Status throws
                 // InvalidOperationException if the service is not installed.
                 if (sc.Status.Equals(ServiceControllerStatus.Running))

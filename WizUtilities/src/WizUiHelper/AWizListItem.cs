@@ -31,7 +31,7 @@ namespace WizUtilities.WizUiHelper
             item.mForceRefresh = mForceRefresh;
             item.Selected = Selected;            
             item.properties = (Hashtable) this.properties.Clone();
-            return (object) item;
+            return item;
         }
 		#endregion ICloneable
 

@@ -278,8 +278,6 @@ namespace WizUtilities.WizUiHelper
 			callback = cb;
 			keyHelper = kch;
 
-			keyHelper = kch;
-
 			System.Xml.XmlNode n = skinHelper.getPlacementNode(placementName);
 			System.Drawing.Size size = skinHelper.getCurrentScreenSize();
 
