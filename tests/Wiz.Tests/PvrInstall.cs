@@ -62,7 +62,7 @@ namespace WizRenameRecording.Tests
         }
 
         /// <summary>A new recording file (name made unique) and its database row.</summary>
-        public static string AddRecording(string name, string title, string episode, int status = 2, string start = "2026-01-05 20:30:00")
+        public static string AddRecording(string name, string title, string episode, int status = Core.LiveTVRecordingStatus.Completed, string start = "2026-01-05 20:30:00")
         {
             string file = Path.Combine(RecordingDir, name + "_" + (++counter) + ".mpg");
             Script("add", InstallDir, file, "--title", title, "--episode", episode, "--status", status.ToString(), "--start", start, "--channel", "7", "--channel-name", "Seven");

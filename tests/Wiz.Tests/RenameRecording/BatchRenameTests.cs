@@ -97,7 +97,7 @@ namespace WizRenameRecording.Tests
             Assert.Equal("someone else", File.ReadAllText(Rec("Taken.mpg")));
             Assert.True(File.Exists(Rec("Taken.txt")));
 
-            string pending = PvrInstall.AddRecording("pending", "Pending Show", "", 0);
+            string pending = PvrInstall.AddRecording("pending", "Pending Show", "", Core.LiveTVRecordingStatus.Pending);
             var notCompleted = PvrInstall.Batch(pending, "{show}");
             Assert.Equal(6, notCompleted.Code);
             Assert.True(File.Exists(pending));

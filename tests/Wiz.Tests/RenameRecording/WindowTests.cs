@@ -39,7 +39,7 @@ namespace WizRenameRecording.Tests
         public void WindowListsEvaluatesRenamesAndSavesPatterns()
         {
             string file = PvrInstall.AddRecording("win", "Window Show", "Pilot");
-            string pendingFile = PvrInstall.AddRecording("winpending", "Not Yet", "", 1);
+            string pendingFile = PvrInstall.AddRecording("winpending", "Not Yet", "", Core.LiveTVRecordingStatus.Recording);
             using (frmWizRenameRecording form = Open())
             {
                 ComboBox recordings = Field<ComboBox>(form, "cboRecording");
